@@ -129,9 +129,6 @@ public class SQLServer {
 					sqlDataAdapter.Fill(sqlDataTable);
 					// Close the data adapter.
 					sqlDataAdapter.Dispose();
-
-					// Close the database connection.
-					CloseConnection();
 				} 
 				catch (SqlException e) {
 					// SQL database error occurred.
@@ -144,6 +141,10 @@ public class SQLServer {
 				catch (Exception e) {
 					// Some other error occurred.
 					errorMessage = e.Message;
+				}
+				finally {
+					// Close the database connection.
+					CloseConnection();
 				}
 				// Retunr the var.
 				return sqlDataTable;

@@ -42,7 +42,6 @@ public class SQLServerComponent
 			SqlDataAdapter da = new SqlDataAdapter(sqlCommand);
 			da.Fill(dt);
 			da.Dispose();
-			CloseConnection();
 		}
 		catch (SqlException sqlexc)
 		{
@@ -53,6 +52,10 @@ public class SQLServerComponent
 		catch (Exception exc)
 		{
 			errorMessage = exc.Message;
+		}
+		finally
+		{
+			CloseConnection();
 		}
 		return dt;
  	}

@@ -106,6 +106,10 @@ public class SqlServerStandIn
 				Error(reply, 0xFE, 8145, 2, 16, parameter + " is not a parameter for procedure SPShowProvinces.");
 				return;
 			}
+			if (!File.Exists(dataFile)) {
+				Error(reply, 0xFE, 208, 1, 16, "Invalid object name 'Province'.");
+				return;
+			}
 			string[] provinces = File.ReadLines(dataFile).Select(line => line.Split(',', 2))
 				.Where(pair => pair[0] == country).Select(pair => pair[1]).ToArray();
 			// COLMETADATA: one nullable nvarchar(100) column ProvinceName.

@@ -10,7 +10,7 @@ using Xunit;
 public class ProvincesTests
 {
 	#region Member Variables
-		private static readonly string server = StartServer();
+		private static readonly string server = StartServer(Path.GetTempFileName(), "Vietnam,Hà Nội", "Laos,Viêng Chăn", "Vietnam,Đà Nẵng");
 
 		public static TheoryData<Type> Classes = new TheoryData<Type> { typeof(SQLServer), typeof(SQLServerComponent) };
 	#endregion
@@ -44,14 +44,24 @@ public class ProvincesTests
 			Assert.Equal(new[] { "Viêng Chăn" }, (string[])Provinces(sqlServer, "Laos"));
 			Assert.Equal("", sqlServer.ErrorMessage);
 			Assert.Equal(4060, sqlServer.ErrorCode);
+
+			// A failure during the fill releases the connection, so a pool of one serves the next call.
+			string dataFile = Path.GetTempFileName();
+			File.Delete(dataFile);
+			sqlServer.ConnectionString = StartServer(dataFile) + "RecruitVietnamDb;Max Pool Size=1";
+			Assert.Empty(Provinces(sqlServer, "Laos"));
+			Assert.Equal(208, sqlServer.ErrorCode);
+			File.WriteAllLines(dataFile, new[] { "Laos,Viêng Chăn" });
+			Assert.Equal(new[] { "Viêng Chăn" }, (string[])Provinces(sqlServer, "Laos"));
 		}
 	#endregion
 
 	#region Private Methods
-		private static string StartServer()
+		private static string StartServer(string dataFile, params string[] lines)
 		{
-			string dataFile = Path.GetTempFileName();
-			File.WriteAllLines(dataFile, new[] { "Vietnam,Hà Nội", "Laos,Viêng Chăn", "Vietnam,Đà Nẵng" });
+			if (lines.Length > 0) {
+				File.WriteAllLines(dataFile, lines);
+			}
 			return "Server=127.0.0.1," + SqlServerStandIn.Start(0, "RecruitVietnamDb", dataFile) + ";User ID=sa;Password=x;Database=";
 		}
 
