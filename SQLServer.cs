@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 
 public class SQLServer {
 	///<summary>
-	///For interactinng with SQL server
+	///For interacting with SQL server
 	///Can get Connection String
 	///</summary>
 
@@ -146,7 +146,7 @@ public class SQLServer {
 					// Close the database connection.
 					CloseConnection();
 				}
-				// Retunr the var.
+				// Return the table.
 				return sqlDataTable;
 			}
 		#endregion

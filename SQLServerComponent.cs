@@ -78,7 +78,7 @@ public class SQLServerComponent
 	}
 	#endregion
 
-	#region Puiblic Properties
+	#region Public Properties
 	public string ConnectionString
 	{
 		get
